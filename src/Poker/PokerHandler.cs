@@ -37,14 +37,6 @@ namespace Card_Games.Poker
         {
             HandSize = 2;
             
-            foreach (Card t in _river)
-            {
-                if (t != null)
-                {
-                    t.Remove();
-                }
-            }
-
             List<CardPlayer> temp = new List<CardPlayer>();
             int samples;
 
@@ -64,6 +56,16 @@ namespace Card_Games.Poker
 
                 Players.Add(temp[samples]);
                 temp.RemoveAt(samples);
+            }
+
+            // After the seats are drawn: a card going back to the deck draws its sound from Random, and a table
+            // that joined since the flop has no river.
+            foreach (Card t in _river)
+            {
+                if (t != null)
+                {
+                    t.Remove();
+                }
             }
 
             foreach (PlayerInfo it in PlayerInfos)
@@ -523,7 +525,7 @@ namespace Card_Games.Poker
         {
             _inputCanvas.SetTurn(false);
             
-            PhotonView.RPC("PlayerAction", RpcTarget.MasterClient, bidding, _inputCanvas.GetBid());
+            PhotonView.RPC("PlayerAction", RpcTarget.All, bidding, _inputCanvas.GetBid());
         }
 
         private void Bid(int player, int amount)

@@ -319,11 +319,12 @@ namespace Card_Games.President
         {
             if(_middle.Count != 0)
             {
-                foreach (var id in _middle)
+                foreach (var id in _middle.ToArray())
                 {
                     // Cards the player placed are sent back by id first, then any card still
                     // reporting IsInMiddle is returned until none remain.
                     _cards.Find(x => x.Id == id).ReturnCard();
+                    RemoveMiddle(id);
                 }
             }
 
@@ -444,7 +445,7 @@ namespace Card_Games.President
             if (rank == PRank.Neutral)
                 return true;
             _middleIndicator.SetActive(true);
-            if (rank > PRank.VicePresident)
+            if (rank > PRank.VicePres)
             {
                 // Higher ranks must hand over their best cards: the count is rank - 4, plus one
                 // when moreRanks is set. These are placed automatically and the method returns

@@ -69,14 +69,6 @@ namespace Card_Games.President
       {
         i.SetActive(true);
       }
-      foreach (var i in _middle)
-      {
-        if (i != null)
-        {
-          i.Remove();
-        }
-      }
-      _middle.Clear();
 
       _cardGiving = false;
       _reversed = false;
@@ -99,6 +91,16 @@ namespace Card_Games.President
         Players.Add(newPlayers[player]);
         newPlayers.RemoveAt(player);
       }
+      // After the seats are drawn: a card going back to the deck draws its sound from Random, and a table
+      // that joined during the round has no middle.
+      foreach (var i in _middle)
+      {
+        if (i != null)
+        {
+          i.Remove();
+        }
+      }
+      _middle.Clear();
 
       foreach (var i in PlayerInfos)
       {
@@ -503,8 +505,8 @@ namespace Card_Games.President
         _remainingPlayers--;
       }
 
-      // A joker play that is not answering a skip, or a Neutral value, ends the trick.
-      if ((nextValue == EValue.Joker && !_skip) || nextValue == EValue.Neutral)
+      // A joker play that is not answering a skip, or a Two, the neutral card, ends the trick.
+      if ((nextValue == EValue.Joker && !_skip) || nextValue == EValue.Two)
       {
         _remainingPlayers = 0;
         return;
@@ -740,17 +742,17 @@ namespace Card_Games.President
       // Restores the turn to the same player, whose index may have shifted after the insert.
       CurrentTurn = Order.FindIndex(x => x == current);
 
+      if (PhotonNetwork.IsMasterClient)
+      {
+        // Releases the master's WaitForNewPlayer, which then sends the seat list.
+        _newPlayerBlock = true;
+      }
       if (Players.FindIndex(x => (int) ((PresidentPlayer) x).Rank == 0 || ((PresidentPlayer) x).NextRank == PRank.President) == -1)
       {
         yield break;
       }
       // Once ranks are in play, the joiner is given the lowest next rank.
       AssignNextRank((EValue) (_ascending ? 0 : 1), ordInc);
-      if (PhotonNetwork.IsMasterClient)
-      {
-        // Releases the master's WaitForNewPlayer, which then sends the seat list.
-        _newPlayerBlock = true;
-      }
     }
 
     protected override void JoinedRoom()

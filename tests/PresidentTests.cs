@@ -1,0 +1,305 @@
+using System.Collections.Generic;
+using System.Linq;
+using Card_Games;
+using Card_Games.President;
+using UnityEngine;
+using Xunit;
+using static Card_Games.EValue;
+
+namespace Tests
+{
+    public class PresidentTests
+    {
+        private static readonly string[] Three = {"Ann", "Bob", "Cid"};
+
+        /// <summary>A round dealt to the players; with more than two, the master restarts once all are in.</summary>
+        private static Table Round(params string[] players)
+        {
+            var table = new Table("President", players.Length == 0 ? new[] {"Ann", "Bob"} : players);
+            if (players.Length > 2)
+                Command(table, "new");
+            table.Wait(12);
+            return table;
+        }
+
+        private static void Command(Table table, string line, string master = "Ann")
+        {
+            if (!table.Shown(master, "ConsoleObject"))
+                table.Do(master + " OnClick_OpenConsole");
+            table.Do(master + " type Console " + line, master + " OnClick_SendCommand");
+        }
+
+        private static string Next(Table table, string player) => table.Players(player).Select(p => p.Name).First(n => n != player);
+
+        private static string Count(Table table, string machine, string player) => table.Text(machine, "NbCards", table.Seat(machine, player));
+
+        /// <summary>The round ends at once: the player plays a whole hand of Sevens, or of the value given.</summary>
+        private static void Finish(Table table, string player, EValue value = Seven)
+        {
+            var cards = table.Hand(player).Count;
+            table.Rig(player, Enumerable.Repeat(value, cards).ToArray());
+            table.Play(player, value, cards);
+            table.Wait(2);
+        }
+
+        [Fact]
+        public void A_game_deals_the_whole_pack_alike_on_every_table()
+        {
+            var table = Round(Three);
+            foreach (var player in Three)
+            {
+                Assert.Equal(18, table.Hand(player).Count);
+                var hand = table.Hand(player).Select(c => (c.Id, (EValue) c.Value)).OrderBy(c => c.Id);
+                foreach (var machine in Three)
+                {
+                    Assert.Equal("18\nCards", Count(table, machine, player));
+                    Assert.Equal(hand, table.Players(machine).Single(p => p.Name == player).Hand.Select(c => (c.Uid, c.Value)).OrderBy(c => c.Uid));
+                }
+            }
+            Assert.Equal(2, Three.SelectMany(table.Hand).Count(c => c.Value == (int) Joker));
+
+            Command(table, "double");
+            Command(table, "new");
+            table.Wait(14);
+            Assert.All(Three, p => Assert.Equal(36, table.Hand(p).Count));
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void A_turn_is_played_by_dragging_cards_to_the_middle_and_confirming_or_by_passing()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            var second = Next(table, first);
+            Assert.True(table.Shown(first, "MiddleIndicator"));
+            Assert.False(table.Shown(first, "Pass"));
+            Assert.False(table.Shown(second, "MiddleIndicator"));
+            table.Rig(first, Nine, Nine, Four);
+            table.Rig(second, Ten, Ten, Five, Eight);
+
+            table.Place(first, Nine, 1);
+            Assert.Equal(new[] {Nine, Nine}, table.Lit(first));
+            Assert.True(table.Shown(first, "Confirm"));
+            table.Place(first, Nine, 1);
+            table.Do(first + " OnClick_EndTurn false");
+            table.Wait(1);
+            foreach (var machine in new[] {first, second})
+            {
+                Assert.Equal("25\nCards", Count(table, machine, first));
+                Assert.Equal(second, table.Current(machine));
+                Assert.Equal(2, Table.Field<List<Card>>(table.Get<PresidentHandler>(machine), "_middle").Count(c => c.Value == Nine));
+            }
+
+            // The next play takes as many cards, of a value as high or higher.
+            Assert.Contains(Ten, table.Lit(second));
+            Assert.DoesNotContain(Five, table.Lit(second));
+            Assert.DoesNotContain(Eight, table.Lit(second));
+            Assert.True(table.Shown(second, "Pass"));
+            table.Do(second + " OnClick_EndTurn true");
+            table.Wait(1);
+            Assert.Equal(first, table.Current(second));
+            Assert.False(table.Players(second).Single(p => p.Name == second).IsPlaying);
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void A_full_set_reverses_the_order_of_values()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            var second = Next(table, first);
+            table.Rig(first, Seven, Seven, Seven, Seven, Six, Six, Six, Six);
+            table.Rig(second, Five, Five, Five, Five, Nine, Nine, Nine, Nine);
+            table.Play(first, Seven, 4);
+            Assert.Contains(Five, table.Lit(second));
+            Assert.DoesNotContain(Nine, table.Lit(second));
+
+            // Reversed once more: Sixes follow the Fives, Threes don't.
+            table.Play(second, Five, 4);
+            Assert.Equal(new[] {Six}, table.Lit(first).Distinct());
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void A_square_a_Two_and_a_Joker_close_the_trick_and_a_second_same_value_skips()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            var second = Next(table, first);
+            table.Rig(first, Nine, Nine, Ace, Five, Jack);
+            table.Rig(second, Nine, Nine, Two, King, Joker);
+            table.Play(first, Nine);
+            table.Play(second, Nine);
+
+            // Skipped unless the same value again.
+            Assert.Equal(new[] {Nine}, table.Lit(first).Distinct());
+            table.Play(first, Nine);
+            table.Play(second, Nine);
+            Assert.Equal(second, table.Current(first));
+            Assert.False(table.Shown(second, "Pass"));
+            Assert.Empty(Table.Field<List<Card>>(table.Get<PresidentHandler>(first), "_middle"));
+
+            table.Play(second, King);
+            Assert.Equal(new[] {Ace}, table.Lit(first).Distinct());
+            table.Play(first, Ace);
+            Assert.Equal(new[] {Two}, table.Lit(second));
+            table.Play(second, Two);
+            Assert.Equal(second, table.Current(first));
+
+            table.Play(second, Joker);
+            Assert.Equal(second, table.Current(first));
+            Assert.False(table.Shown(second, "Pass"));
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void The_first_to_finish_is_President_and_the_next_round_starts_with_the_exchange()
+        {
+            var table = Round();
+            var president = table.Current("Ann");
+            var scum = Next(table, president);
+            Finish(table, president);
+            foreach (var machine in new[] {president, scum})
+            {
+                Assert.Equal("President", table.Text(machine, "WinnerText", table.Seat(machine, president)));
+                Assert.Equal("Scum", table.Text(machine, "WinnerText", table.Seat(machine, scum)));
+            }
+            Assert.True(table.Shown("Ann", "NewGame"));
+            Assert.False(table.Shown("Bob", "NewGame"));
+
+            // With more ranks on, the President and the Scum give three cards each.
+            Command(table, "more");
+            table.Do("Ann OnClick_NewGame", "Ann SwitchBack");
+            table.Wait(12);
+            Assert.All(new[] {president, scum}, m => Assert.Equal("President", table.Text(m, "Rank", table.Seat(m, president))));
+            var best = Table.Field<List<int>>(table.Get<InteractiveCardCanvas>(scum), "_middle").ToList();
+            Assert.Equal(3, best.Count);
+            var given = table.Hand(president).Take(3).Select(c => c.Id).ToList();
+            for (var i = 0; i < 3; i++)
+                table.Do(president + " drag " + (table.Hand(president).FindIndex(c => c.Id == given[i]) + 1) + " 960 540");
+            table.Do(president + " OnClick_GiveCards");
+            table.Wait(3);
+            foreach (var machine in new[] {president, scum})
+            {
+                var hands = table.Players(machine).ToDictionary(p => p.Name, p => p.Hand.Select(c => c.Uid).ToList());
+                Assert.All(given, id => Assert.Contains(id, hands[scum]));
+                Assert.All(best, id => Assert.Contains(id, hands[president]));
+            }
+            Assert.All(best, id => Assert.Contains(id, table.Hand(president).Select(c => c.Id)));
+            Assert.All(given, id => Assert.DoesNotContain(id, table.Hand(president).Select(c => c.Id)));
+            Assert.Equal(27, table.Hand(scum).Count);
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void Finishing_on_a_Two_makes_Scum()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            Finish(table, first, Two);
+            Assert.Equal("Scum", table.Text(first, "WinnerText", table.Seat(first, first)));
+            Assert.Equal("President", table.Text(first, "WinnerText", table.Seat(first, Next(table, first))));
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void The_console_skips_a_turn_and_starts_anew()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            Command(table, "skip");
+            Assert.All(new[] {"Ann", "Bob"}, m => Assert.Equal(Next(table, first), table.Current(m)));
+            Assert.False(table.Shown(first, "MiddleIndicator"));
+            Assert.False(table.Shown("Bob", "ConsoleObject"));
+
+            Finish(table, table.Current("Ann"));
+            Command(table, "new");
+            table.Wait(12);
+            foreach (var machine in new[] {"Ann", "Bob"})
+            {
+                Assert.False(table.Shown(machine, "Winner"));
+                Assert.All(table.Players(machine), p => Assert.Equal(PRank.Neutral, ((PresidentPlayer) p).Rank));
+                Assert.All(table.Players(machine), p => Assert.Equal(27, p.Hand.Count));
+            }
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void A_player_who_joins_sits_out_the_round_and_a_leave_restarts_the_game()
+        {
+            var table = Round();
+            table.Join("Cid");
+            table.Wait(2);
+            foreach (var machine in Three)
+                Assert.Equal(3, table.Players(machine).Count(p => p != null));
+            Assert.Empty(table.Hand("Cid"));
+            var first = table.Current("Ann");
+            table.Rig(first, Nine);
+            table.Play(first, Nine);
+            Assert.All(new[] {"Ann", "Bob"}, m => Assert.Equal(first == "Ann" ? "Bob" : "Ann", table.Current(m)));
+
+            // Cid is dealt into the next round.
+            table.Do(table.Current("Ann") + " OnClick_EndTurn true", first + " OnClick_EndTurn true");
+            table.Wait(1);
+            Finish(table, first);
+            table.Do("Ann OnClick_NewGame", "Ann SwitchBack");
+            table.Wait(14);
+            Assert.All(Three, p => Assert.Equal(18, table.Hand(p).Count));
+
+            // The master leaves: Bob gets the console, and the game starts over without Ann.
+            table.Do("Ann OnClick_ToggleOptions", "Ann OnClick_ShowExit", "Ann OnClick_CheckExit false", "Ann OnClick_Leave");
+            table.Wait(12);
+            Assert.Equal("Launcher", table.Host["Ann"].SceneName);
+            Assert.True(table.Shown("Bob", "MasterConsole"));
+            Assert.All(new[] {"Bob", "Cid"}, p => Assert.Equal(27, table.Hand(p).Count));
+
+            table.Do("Cid OnClick_ToggleOptions", "Cid OnClick_ShowExit", "Cid OnClick_CheckExit false", "Cid OnClick_Leave");
+            table.Wait(2);
+            Assert.Equal("Launcher", table.Host["Bob"].SceneName);
+            table.NoErrors();
+        }
+
+        [Fact]
+        public void The_hand_reorders_zooms_takes_back_the_middle_hides_and_opens_its_panels()
+        {
+            var table = Round();
+            var first = table.Current("Ann");
+            var moved = table.Hand(first)[0].Id;
+            table.Do(first + " drag 1 " + table.Hand(first)[3].transform.position.x + " 60");
+            Assert.Equal(moved, table.Hand(first)[3].Id);
+
+            var card = table.Hand(first)[0];
+            var scale = card.transform.localScale.x;
+            table.Host[first].Do(() => card.OnPointerEnter(null));
+            Assert.Equal(scale * 1.25f, card.transform.localScale.x, 3);
+            table.Host[first].Do(() => card.OnPointerExit(null));
+            Assert.Equal(scale, card.transform.localScale.x, 3);
+
+            // Taken back, the cards are out of the play: nothing to confirm, and every card lit again.
+            table.Do(first + " drag 1 960 540");
+            Assert.True(table.Shown(first, "Confirm"));
+            table.Do(first + " ReplaceMiddle");
+            Assert.DoesNotContain(table.Hand(first), c => c.IsInMiddle());
+            Assert.False(table.Shown(first, "Confirm"));
+            Assert.Equal(table.Hand(first).Count, table.Lit(first).Count);
+
+            table.Do(first + " OnClick_ToggleHand true");
+            Assert.All(table.Hand(first), c => Assert.False(c.GetComponent<UnityEngine.UI.Image>().enabled));
+            Assert.True(table.Shown(first, "ShowButton"));
+            table.Do(first + " OnClick_ToggleHand false");
+            Assert.All(table.Hand(first), c => Assert.True(c.GetComponent<UnityEngine.UI.Image>().enabled));
+
+            table.Do("Ann OnClick_OpenConsole");
+            Assert.True(table.Shown("Ann", "ConsoleObject"));
+            table.Do("Ann OnClick_CloseConsole");
+            Assert.False(table.Shown("Ann", "ConsoleObject"));
+
+            // An emote shows on the sender's seat, on every table.
+            table.Do("Bob OnClick_OpenEmotes", "Bob OnClick_Emote 1", "Bob OnClick_CloseEmote");
+            Assert.False(table.Shown("Bob", "Emotes"));
+            var emote = table.Objects("Ann", "Emote").Single(o => o.transform.parent.parent.gameObject.name == table.Seat("Ann", "Bob"));
+            Assert.Equal("Thumbs up", emote.GetComponent<UnityEngine.UI.Image>().sprite.name);
+            table.NoErrors();
+        }
+    }
+}
