@@ -175,8 +175,8 @@ namespace Example
         }
 
         /// <summary>
-        /// The active objects with their texts, sprites, and dimmed, hidden or disabled state; identical
-        /// objects side by side are counted.
+        /// The active objects with their texts, sprites, and dimmed, hidden or disabled state; the hand's cards
+        /// are numbered as drag counts them, and other identical objects side by side are counted.
         /// </summary>
         public string Show(string name)
         {
@@ -185,9 +185,10 @@ namespace Example
         }
 
         private static IEnumerable<string> Describe(IEnumerable<Transform> siblings, int depth) => siblings
-            .Where(t => t.gameObject.activeSelf)
-            .Select(t => string.Join("\n", Describe(Enumerable.Range(0, t.childCount).Select(t.GetChild), depth + 1)
-                .Prepend(new string(' ', depth * 2) + t.gameObject.name + string.Concat(t.gameObject.GetComponents<Component>().Select(Detail)))))
+            .Select((t, i) => !t.gameObject.activeSelf ? null : string.Join("\n", Describe(Enumerable.Range(0, t.childCount).Select(t.GetChild), depth + 1)
+                .Prepend(new string(' ', depth * 2) + (t.GetComponent<InteractiveCard>() ? i + 1 + ". " : "") + t.gameObject.name +
+                         string.Concat(t.gameObject.GetComponents<Component>().Select(Detail)))))
+            .Where(block => block != null)
             .GroupBy(block => block)
             .Select(same => same.Count() == 1 ? same.Key : same.Key + " x" + same.Count());
 
@@ -203,7 +204,7 @@ namespace Example
                     return toggle.isOn ? " (on)" : " (off)";
                 case Selectable selectable:
                     return selectable.interactable ? "" : " (disabled)";
-                case InteractiveCard card when card.IsInMiddle():
+                case InteractiveCard card when card.IsInMiddle() || card.Untouchable:
                     return " (in the middle)";
                 case Image image:
                     return (image.sprite ? " " + image.sprite.name : "") + Look(image) + (image.enabled ? "" : " (hidden)");

@@ -107,7 +107,7 @@ namespace Tests
                 }
 
                 // Two players left end the game: both go back to the launcher, and can join again.
-                table.Do("Ann key Escape", "Ann OnClick_ShowExit", "Ann OnClick_CheckExit false", "Ann OnClick_Leave");
+                table.Leave("Ann");
                 table.Wait(1);
                 Assert.Equal("Launcher", table.Host["Ann"].SceneName);
                 Assert.Equal("Launcher", table.Host["Bob"].SceneName);

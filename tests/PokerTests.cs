@@ -31,9 +31,9 @@ namespace Tests
         private static void Command(Table table, string line) => table.Do("Ann type Console " + line, "Ann OnClick_SendCommand");
 
         /// <summary>The current player bids what the panel shows, after raising it as many times as asked.</summary>
-        private static void Bet(Table table, int raises = 0)
+        private static void Bet(Table table, int raises = 0, string machine = "Ann")
         {
-            var player = table.Current(Names[0]);
+            var player = table.Current(machine);
             for (var i = 0; i < raises; i++)
                 table.Do(player + " OnClick_Raise");
             table.Do(player + " OnClick_EndTurn true");
@@ -56,7 +56,7 @@ namespace Tests
                 foreach (var player in table.Players(machine))
                 {
                     Assert.Equal(2, player.Hand.Count);
-                    Assert.All(player.Hand, c => Assert.Equal(player.Name == machine, c.GetComponent<SpriteRenderer>().sprite.name != "Card back"));
+                    Assert.All(player.Hand, c => Assert.Equal(player.Name == machine ? c.Value + " of " + c.Suit : "Card back", c.GetComponent<SpriteRenderer>().sprite.name));
                 }
             }
             table.NoErrors();
@@ -199,16 +199,25 @@ namespace Tests
                 }
             }
 
-            // The master leaves: the next player gets the console and the game goes on with two.
-            table.Do("Ann OnClick_ToggleOptions", "Ann OnClick_ShowExit", "Ann OnClick_CheckExit false", "Ann OnClick_Leave");
-            table.Wait(2);
-            Assert.Equal("Launcher", table.Host["Ann"].SceneName);
-            Assert.True(table.Shown("Bob", "MasterConsole"));
-            Assert.All(new[] {"Bob", "Cid"}, m => Assert.Equal(2, Table.Field<List<int>>(table.Get<PokerHandler>(m), "Order").Count));
+            // The first to act calls, the next raises, and the first leaves: the turn stays with the third, whose call ends the round.
+            var leaver = table.Current("Cid");
+            Bet(table, 0, "Cid");
+            var raiser = table.Current("Cid");
+            Bet(table, 1, "Cid");
+            var next = table.Current("Cid");
+            table.Leave(leaver);
+            table.Wait(1);
+            Assert.Equal("Launcher", table.Host[leaver].SceneName);
+            var rest = new List<string> {raiser, next};
+            Assert.All(rest, m => Assert.Equal(next, table.Current(m)));
+            table.Do(next + " OnClick_EndTurn true");
+            table.Wait(3);
+            Assert.All(rest, m => Assert.Equal(3, Table.Field<Card[]>(table.Get<PokerHandler>(m), "_river").Count(c => c != null)));
+            Assert.Equal(leaver == "Ann", table.Shown("Bob", "MasterConsole"));
 
-            table.Do("Cid OnClick_ToggleOptions", "Cid OnClick_ShowExit", "Cid OnClick_CheckExit false", "Cid OnClick_Leave");
+            table.Leave(next);
             table.Wait(2);
-            Assert.Equal("Launcher", table.Host["Bob"].SceneName);
+            Assert.Equal("Launcher", table.Host[raiser].SceneName);
             table.NoErrors();
         }
 

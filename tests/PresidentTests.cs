@@ -57,6 +57,8 @@ namespace Tests
                 }
             }
             Assert.Equal(2, Three.SelectMany(table.Hand).Count(c => c.Value == (int) Joker));
+            Assert.All(table.Players("Ann").SelectMany(p => p.Hand), c =>
+                Assert.Equal("Dragons Den " + (c.Value == Joker ? "Joker" : c.Value + " of " + c.Suit), c.GetSprite().name));
 
             Command(table, "double");
             Command(table, "new");
@@ -97,6 +99,7 @@ namespace Tests
             Assert.True(table.Shown(second, "Pass"));
             table.Do(second + " OnClick_EndTurn true");
             table.Wait(1);
+            Assert.False(table.Shown(second, "Pass"));
             Assert.Equal(first, table.Current(second));
             Assert.False(table.Players(second).Single(p => p.Name == second).IsPlaying);
             table.NoErrors();
@@ -203,23 +206,29 @@ namespace Tests
         }
 
         [Fact]
-        public void The_console_skips_a_turn_and_starts_anew()
+        public void The_console_skips_a_turn_and_starts_anew_with_everyone_in_the_room()
         {
             var table = Round();
+            table.Join("Cid");
+            table.Wait(2);
             var first = table.Current("Ann");
+            var other = first == "Ann" ? "Bob" : "Ann";
+            table.Rig(first, Nine);
+            table.Play(first, Nine);
             Command(table, "skip");
-            Assert.All(new[] {"Ann", "Bob"}, m => Assert.Equal(Next(table, first), table.Current(m)));
-            Assert.False(table.Shown(first, "MiddleIndicator"));
+            Assert.All(new[] {"Ann", "Bob"}, m => Assert.Equal(first, table.Current(m)));
+            Assert.False(table.Shown(other, "MiddleIndicator"));
             Assert.False(table.Shown("Bob", "ConsoleObject"));
 
-            Finish(table, table.Current("Ann"));
+            // The Nine is still in the middle on Ann's and Bob's tables, not on Cid's, who joined since.
             Command(table, "new");
             table.Wait(12);
-            foreach (var machine in new[] {"Ann", "Bob"})
+            foreach (var machine in Three)
+            foreach (var player in table.Players(machine))
             {
-                Assert.False(table.Shown(machine, "Winner"));
-                Assert.All(table.Players(machine), p => Assert.Equal(PRank.Neutral, ((PresidentPlayer) p).Rank));
-                Assert.All(table.Players(machine), p => Assert.Equal(27, p.Hand.Count));
+                Assert.Equal(table.Players("Ann").Select(p => p.Name), table.Players(machine).Select(p => p.Name));
+                Assert.Equal(18, player.Hand.Count);
+                Assert.Equal(table.Hand(player.Name).Select(c => c.Id).OrderBy(i => i), player.Hand.Select(c => c.Uid).OrderBy(i => i));
             }
             table.NoErrors();
         }
@@ -247,13 +256,13 @@ namespace Tests
             Assert.All(Three, p => Assert.Equal(18, table.Hand(p).Count));
 
             // The master leaves: Bob gets the console, and the game starts over without Ann.
-            table.Do("Ann OnClick_ToggleOptions", "Ann OnClick_ShowExit", "Ann OnClick_CheckExit false", "Ann OnClick_Leave");
+            table.Leave("Ann");
             table.Wait(12);
             Assert.Equal("Launcher", table.Host["Ann"].SceneName);
             Assert.True(table.Shown("Bob", "MasterConsole"));
             Assert.All(new[] {"Bob", "Cid"}, p => Assert.Equal(27, table.Hand(p).Count));
 
-            table.Do("Cid OnClick_ToggleOptions", "Cid OnClick_ShowExit", "Cid OnClick_CheckExit false", "Cid OnClick_Leave");
+            table.Leave("Cid");
             table.Wait(2);
             Assert.Equal("Launcher", table.Host["Bob"].SceneName);
             table.NoErrors();

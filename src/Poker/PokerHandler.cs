@@ -685,6 +685,15 @@ namespace Card_Games.Poker
                 CurrentTurn = CurrentTurn == 0 ? Order.Count - 1 : CurrentTurn - 1;
                 StartCoroutine(NextTurn());
             }
+            else if (temp < CurrentTurn)
+            {
+                CurrentTurn--;
+            }
+
+            if (temp < _firstPlayer)
+            {
+                _firstPlayer--;
+            }
         }
 
         protected override void MasterLeftRoom(Player newMaster)

@@ -160,6 +160,7 @@ namespace Card_Games.President
             _isSleeping = true;
             _middleIndicator.SetActive(false);
             _confirm.SetActive(false);
+            _pass.SetActive(false);
             foreach (var card in _cards)
             {
                 card.Playable(true);
