@@ -114,9 +114,7 @@ namespace Example
             var dot = target.LastIndexOf('.');
             var objectName = dot < 0 ? null : target.Substring(0, dot);
             var name = target.Substring(dot + 1);
-            if ((Scenes.Buttons.TryGetValue(name + " " + arg?.Trim().ToLowerInvariant(), out var places) || Scenes.Buttons.TryGetValue(name, out places)) &&
-                machine.All<Transform>().Any(t => places.Contains(t.gameObject.name)) &&
-                !machine.All<Transform>().Any(t => places.Contains(t.gameObject.name) && t.gameObject.activeInHierarchy && (t.GetComponent<Selectable>()?.interactable ?? true)))
+            if (!Clickable(machine, name, arg))
             {
                 _output("[" + machine.Name + "] no button for " + target + " is on the screen");
                 return;
@@ -137,6 +135,15 @@ namespace Example
             if (!found)
                 _output("[" + machine.Name + "] nothing on the screen has " + target);
         });
+
+        /// <summary>False when the scene has buttons for the method and none of them is shown and interactable.</summary>
+        private static bool Clickable(Machine machine, string method, string arg)
+        {
+            if (!Scenes.Buttons.TryGetValue(method + " " + arg?.Trim().ToLowerInvariant(), out var places) && !Scenes.Buttons.TryGetValue(method, out places))
+                return true;
+            var buttons = machine.All<Transform>().Where(t => places.Contains(t.gameObject.name)).ToList();
+            return buttons.Count == 0 || buttons.Any(t => t.gameObject.activeInHierarchy && (t.GetComponent<Selectable>()?.interactable ?? true));
+        }
 
         private static object Convert(string arg, Type type)
         {

@@ -164,8 +164,7 @@ namespace Card_Games
         /// </summary>
         private IEnumerator Distribute(int seed)
         {
-            NewPlayerWait = true;
-
+            // A table that joined mid-game deals once the game's state has reached it.
             while (NewPlayer)
             {
                 yield return null;

@@ -300,21 +300,18 @@ namespace UnityEngine
         public int sortingOrder;
     }
 
-    /// <summary>There is no sound device here: Play only marks the clip as played.</summary>
+    /// <summary>There is no sound device here: Play plays nothing.</summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1;
-        public bool isPlaying { get; private set; }
 
-        public void Play() => isPlaying = clip;
+        public void Play()
+        {
+        }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour Owner;
         internal readonly IEnumerator Routine;
@@ -330,14 +327,14 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float Seconds;
 
         public WaitForSeconds(float seconds) => Seconds = seconds;
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
+    public sealed class WaitForFixedUpdate
     {
     }
 
@@ -371,7 +368,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Return, Escape, Space
+        Escape = 27
     }
 
     public static class Input
