@@ -93,8 +93,11 @@ namespace UnityEngine
             return copy;
         }
 
-        /// <summary>The fields Unity serializes: public or [SerializeField], not static, readonly or the engine's own.</summary>
-        internal static IEnumerable<FieldInfo> Serialized(Type type)
+        /// <summary>
+        /// The fields Unity serializes: public or [SerializeField], not static, readonly or the engine's own. The
+        /// host fills these when it builds a scene.
+        /// </summary>
+        public static IEnumerable<FieldInfo> Serialized(Type type)
         {
             for (; type != typeof(Component); type = type.BaseType)
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public |
