@@ -202,6 +202,8 @@ namespace Card_Games
                 yield break;
             }
 
+            // The turns start once the last card dealt has reached its seat, and so the player's hand.
+            yield return new WaitForSeconds(Card.MaxMoveTime);
             NewPlayerWait = false;
             StartCoroutine(NextTurn());
         }

@@ -22,7 +22,7 @@ namespace Card_Games
 
         private Vector2 _deckPos;
 
-        private const float MaxMoveTime     = 0.75f;
+        public const float MaxMoveTime      = 0.75f;
         private const float MaxRevealTime   = 0.25f;
         private       float _startTime;
         private       float _currentTime;

@@ -84,7 +84,8 @@ namespace Tests
             table.Do("Bob OnClick_Leave");
             Assert.Null(table.Host["Bob"]);
 
-            // Cid is told: two players left end the game.
+            // Cid is told once the deal is done: two players left end the game.
+            table.Wait(1);
             Assert.Equal("Launcher", table.Host["Cid"].SceneName);
             var inRoom = true;
             table.Host["Cid"].Do(() => inRoom = PhotonNetwork.InRoom);

@@ -28,7 +28,8 @@ namespace Tests
         private static string Dealer(Table table, string machine) =>
             table.Players(machine)[Table.Field<List<int>>(table.Get<PokerHandler>(machine), "Order").Last()].Name;
 
-        private static void Command(Table table, string line) => table.Do("Ann type Console " + line, "Ann OnClick_SendCommand");
+        private static void Command(Table table, string line, string master = "Ann") =>
+            table.Do(master + " type Console " + line, master + " OnClick_SendCommand");
 
         /// <summary>The current player bids what the panel shows, after raising it as many times as asked.</summary>
         private static void Bet(Table table, int raises = 0, string machine = "Ann")
@@ -145,24 +146,25 @@ namespace Tests
         [Fact]
         public void The_next_hand_moves_the_dealer_keeps_the_tokens_and_leaves_out_broke_players()
         {
-            var players = new[] {"Ann", "Bob", "Cid"};
+            var players = new[] {"Ann", "Bob", "Cid", "Dan"};
             var table = new Table("Poker", players);
+            table.Wait(3);
+            for (var i = 1; i < players.Length; i++)
+                Command(table, "fold");
             table.Wait(2);
-            var dealer = Dealer(table, "Ann");
-            Command(table, "fold");
-            Command(table, "fold");
-            table.Wait(2);
-            Command(table, "set Cid 0");
+
+            // The two seats after the dealer are broke: the dealer token and the blinds go to players who hold tokens.
+            var order = Table.Field<List<int>>(table.Get<PokerHandler>("Ann"), "Order").Select(s => table.Players("Ann")[s].Name).ToList();
+            Command(table, "set " + order[0] + " 0");
+            Command(table, "set " + order[1] + " 0");
             var before = table.Players("Ann").ToDictionary(p => p.Name, p => ((PokerPlayer) p).Tokens);
             table.Do("Ann OnClick_NewGame", "Ann SwitchBack");
             table.Wait(2);
             Assert.False(table.Shown("Ann", "NewGame"));
             foreach (var machine in players)
             {
-                Assert.NotEqual(dealer, Dealer(table, machine));
-                var cid = table.Players(machine).Single(p => p.Name == "Cid");
-                Assert.False(cid.IsPlaying);
-                Assert.Empty(cid.Hand);
+                Assert.Equal(order[2], Dealer(table, machine));
+                Assert.All(table.Players(machine).Where(p => order.IndexOf(p.Name) < 2), p => Assert.Empty(p.Hand));
                 foreach (PokerPlayer player in table.Players(machine))
                     Assert.Equal(before[player.Name], player.Tokens + player.Paid);
                 Assert.Equal(150, table.Players(machine).Sum(p => ((PokerPlayer) p).Paid));
@@ -214,6 +216,14 @@ namespace Tests
             table.Wait(3);
             Assert.All(rest, m => Assert.Equal(3, Table.Field<Card[]>(table.Get<PokerHandler>(m), "_river").Count(c => c != null)));
             Assert.Equal(leaver == "Ann", table.Shown("Bob", "MasterConsole"));
+
+            // The console passes over the empty seat: a name nobody has changes nothing, a player's tokens change.
+            var master = leaver == "Ann" ? "Bob" : "Ann";
+            var tokensOf = (string m) => ((PokerPlayer) table.Players(m).Single(p => p?.Name == next)).Tokens;
+            var had = tokensOf(master);
+            Command(table, "add Zed 1", master);
+            Command(table, "add " + next + " 1", master);
+            Assert.All(rest, m => Assert.Equal(had + 1, tokensOf(m)));
 
             table.Leave(next);
             table.Wait(2);

@@ -76,6 +76,10 @@ namespace Tests
             Assert.True(table.Shown(first, "MiddleIndicator"));
             Assert.False(table.Shown(first, "Pass"));
             Assert.False(table.Shown(second, "MiddleIndicator"));
+            var last = table.Hand(first).Last();
+            table.Do(first + " drag " + table.Hand(first).Count + " 960 540");
+            Assert.True(last.IsInMiddle());
+            table.Do(first + " ReplaceMiddle");
             table.Rig(first, Nine, Nine, Four);
             table.Rig(second, Ten, Ten, Five, Eight);
 
@@ -129,13 +133,13 @@ namespace Tests
             var table = Round();
             var first = table.Current("Ann");
             var second = Next(table, first);
-            table.Rig(first, Nine, Nine, Ace, Five, Jack);
+            table.Rig(first, Nine, Nine, Ace, Five, Jack, Two);
             table.Rig(second, Nine, Nine, Two, King, Joker);
             table.Play(first, Nine);
             table.Play(second, Nine);
 
-            // Skipped unless the same value again.
-            Assert.Equal(new[] {Nine}, table.Lit(first).Distinct());
+            // Skipped unless the same value again, or a Two.
+            Assert.Equal(new[] {Nine, Two}, table.Lit(first).Distinct());
             table.Play(first, Nine);
             table.Play(second, Nine);
             Assert.Equal(second, table.Current(first));
@@ -143,7 +147,9 @@ namespace Tests
             Assert.Empty(Table.Field<List<Card>>(table.Get<PresidentHandler>(first), "_middle"));
 
             table.Play(second, King);
-            Assert.Equal(new[] {Ace}, table.Lit(first).Distinct());
+            Assert.Equal(new[] {Ace, Two}, table.Lit(first).Distinct());
+            table.Play(first, Two);
+            Assert.Equal(first, table.Current(second));
             table.Play(first, Ace);
             Assert.Equal(new[] {Two}, table.Lit(second));
             table.Play(second, Two);
@@ -177,10 +183,7 @@ namespace Tests
             Assert.All(new[] {president, scum}, m => Assert.Equal("President", table.Text(m, "Rank", table.Seat(m, president))));
             var best = Table.Field<List<int>>(table.Get<InteractiveCardCanvas>(scum), "_middle").ToList();
             Assert.Equal(3, best.Count);
-            var given = table.Hand(president).Take(3).Select(c => c.Id).ToList();
-            for (var i = 0; i < 3; i++)
-                table.Do(president + " drag " + (table.Hand(president).FindIndex(c => c.Id == given[i]) + 1) + " 960 540");
-            table.Do(president + " OnClick_GiveCards");
+            var given = Give(table, president, 3);
             table.Wait(3);
             foreach (var machine in new[] {president, scum})
             {
@@ -191,6 +194,49 @@ namespace Tests
             Assert.All(best, id => Assert.Contains(id, table.Hand(president).Select(c => c.Id)));
             Assert.All(given, id => Assert.DoesNotContain(id, table.Hand(president).Select(c => c.Id)));
             Assert.Equal(27, table.Hand(scum).Count);
+            table.NoErrors();
+        }
+
+        /// <summary>The player drags the first cards of the hand to the middle and gives them.</summary>
+        private static List<int> Give(Table table, string player, int count)
+        {
+            var given = table.Hand(player).Take(count).Select(c => c.Id).ToList();
+            foreach (var id in given)
+                table.Do(player + " drag " + (table.Hand(player).FindIndex(c => c.Id == id) + 1) + " 960 540");
+            table.Do(player + " OnClick_GiveCards");
+            return given;
+        }
+
+        [Fact]
+        public void With_six_players_and_more_ranks_the_Minister_swaps_one_card_with_the_HigherScum()
+        {
+            var six = new[] {"Ann", "Bob", "Cid", "Dan", "Eve", "Fay"};
+            var table = Round(six);
+            Command(table, "more");
+            // The players finish in turn; from the second on, the ones still holding cards pass to close the trick.
+            var ranked = new List<string>();
+            foreach (var left in new[] {6, 5, 4, 3, 2})
+            {
+                ranked.Add(table.Current("Ann"));
+                Finish(table, ranked.Last());
+                for (var i = 1; left > 2 && left < 6 && i < left; i++)
+                    table.Do(table.Current("Ann") + " OnClick_EndTurn true");
+            }
+            table.Do("Ann OnClick_NewGame", "Ann SwitchBack");
+            table.Wait(12);
+            var best = Table.Field<List<int>>(table.Get<InteractiveCardCanvas>(ranked[3]), "_middle").ToList();
+            Assert.Single(best);
+            Give(table, ranked[0], 3);
+            Give(table, ranked[1], 2);
+            var given = Give(table, ranked[2], 1);
+            table.Wait(3);
+            foreach (var machine in six)
+            {
+                var hands = table.Players(machine).ToDictionary(p => p.Name, p => p.Hand.Select(c => c.Uid).ToList());
+                Assert.All(hands.Values, h => Assert.Equal(9, h.Count));
+                Assert.Equal(given, hands[ranked[3]].Intersect(given));
+                Assert.Equal(best, hands[ranked[2]].Intersect(best));
+            }
             table.NoErrors();
         }
 

@@ -158,7 +158,7 @@ namespace Card_Games.Poker
             ((PokerInfo) PlayerInfos[Order[Order.Count - 1]]).ToggleDealer(false);
 
             int temp = 0;
-            while (!Players[Order[temp]].IsPlaying)
+            while (!Players[Order[0]].IsPlaying)
             {
                 Order.Add(Order[0]);
                 Order.RemoveAt(0);
@@ -360,7 +360,7 @@ namespace Card_Games.Poker
                     break;
                 
                 case "set":
-                    int temp = Players.FindIndex(x => x.Name == (string) args[1]);
+                    int temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
                     if (temp != -1)
                     {
@@ -372,7 +372,7 @@ namespace Card_Games.Poker
                     break;
                 
                 case "add":
-                    temp = Players.FindIndex(x => x.Name == (string) args[1]);
+                    temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
                     if (temp != -1)
                     {
@@ -384,7 +384,7 @@ namespace Card_Games.Poker
                     break;
                 
                 case "remove":
-                    temp = Players.FindIndex(x => x.Name == (string) args[1]);
+                    temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
                     if (temp != -1)
                     {

@@ -276,7 +276,7 @@ namespace Card_Games.President
             if (Skipping)
                 return value == _refValue || value == (int) EValue.Two;
             if (_ascending) 
-                return value >= _refValue || value == (int) EValue.Ace;
+                return value >= _refValue || value == (int) EValue.Two;
             // Descending: an Ace can follow only an Ace; otherwise any non-Ace equal or lower, or
             // a Two.
             return _refValue == (int) EValue.Ace || value != (int) EValue.Ace && (value <= _refValue || value == (int) EValue.Two);
@@ -446,7 +446,7 @@ namespace Card_Games.President
             if (rank == PRank.Neutral)
                 return true;
             _middleIndicator.SetActive(true);
-            if (rank > PRank.VicePres)
+            if (rank > PRank.Neutral)
             {
                 // Higher ranks must hand over their best cards: the count is rank - 4, plus one
                 // when moreRanks is set. These are placed automatically and the method returns
