@@ -157,12 +157,10 @@ namespace Card_Games.Poker
         {
             ((PokerInfo) PlayerInfos[Order[Order.Count - 1]]).ToggleDealer(false);
 
-            int temp = 0;
             while (!Players[Order[0]].IsPlaying)
             {
                 Order.Add(Order[0]);
                 Order.RemoveAt(0);
-                temp++;
             }
             
             ((PokerInfo) PlayerInfos[Order[0]]).ToggleDealer(true);
@@ -178,7 +176,7 @@ namespace Card_Games.Poker
             _inputCanvas.LastBid = DealerBet;
             _currentBid = DealerBet;
 
-            temp = Order.Count - 1;
+            int temp = Order.Count - 1;
             Bid(Order[temp], DealerBet);
             
             if (temp == 0)
