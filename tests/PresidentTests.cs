@@ -101,11 +101,22 @@ namespace Tests
             Assert.DoesNotContain(Five, table.Lit(second));
             Assert.DoesNotContain(Eight, table.Lit(second));
             Assert.True(table.Shown(second, "Pass"));
+            table.Place(second, Ten, 1);
             table.Do(second + " OnClick_EndTurn true");
             table.Wait(1);
             Assert.False(table.Shown(second, "Pass"));
             Assert.Equal(first, table.Current(second));
             Assert.False(table.Players(second).Single(p => p.Name == second).IsPlaying);
+
+            // A card left in the middle by the Pass goes back to its slot on the next turn.
+            table.Do(first + " OnClick_EndTurn true");
+            table.Wait(1);
+            table.Play(first, Four);
+            var index = table.Hand(second).FindIndex(c => c.IsInMiddle());
+            var ten = table.Hand(second)[index];
+            table.Do(second + " drag " + (index + 1) + " 960 1000");
+            Assert.False(ten.IsInMiddle());
+            Assert.Equal(index, table.Hand(second).IndexOf(ten));
             table.NoErrors();
         }
 

@@ -196,9 +196,8 @@ namespace Card_Games.President
         //remove card from middle
         public void RemoveMiddle(int id)
         {
-            // The id must be present in _middle; if it is not, FindIndex returns -1 and RemoveAt
-            // throws.
-            _middle.RemoveAt(_middle.FindIndex(x => x == id));
+            // An id that NextTurn already cleared from _middle is passed over.
+            _middle.Remove(id);
 
             if (_givingCards)
             {
