@@ -136,28 +136,29 @@ namespace Card_Games
         /// </summary>
         private IEnumerator RevealAnim()
         {
-            _startTime   = Time.time;
-            _currentTime = _startTime;
+            // Its own start time: a move started during the flip sets _startTime.
+            var startTime = Time.time;
+            _currentTime = startTime;
             
             do
             {
                 transform.Rotate(new Vector3(0, 90 * (Time.time - _currentTime) / MaxRevealTime, 0));
                 _currentTime = Time.time;
                 yield return new WaitForSeconds(Time.deltaTime);
-            } while (Time.time - _startTime < MaxRevealTime);
+            } while (Time.time - startTime < MaxRevealTime);
 
             _sRenderer.sprite = _cardFront;
             transform.Rotate(new Vector3(0, 180, 0));
             
-            _startTime   = Time.time;
-            _currentTime = _startTime;
+            startTime    = Time.time;
+            _currentTime = startTime;
             
             do
             {
                 transform.Rotate(new Vector3(0, 90 * (Time.time - _currentTime) / MaxRevealTime, 0));
                 _currentTime = Time.time;
                 yield return new WaitForSeconds(Time.deltaTime);
-            } while (Time.time - _startTime < MaxRevealTime);
+            } while (Time.time - startTime < MaxRevealTime);
 
             // Frame steps never sum to exactly 90, so Y is reset to 0 while Z is kept.
             transform.eulerAngles = new Vector3(0, 0, transform.eulerAngles.z);

@@ -67,7 +67,8 @@ namespace Card_Games
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
+            // Escape stands for the options button, which is disabled while the cheat sheet is open.
+            if (Input.GetKeyDown(KeyCode.Escape) && _optionsButton.interactable)
                 OnClick_ToggleOptions();
         }
 

@@ -39,6 +39,10 @@ namespace Tests
             table.Do("Ann key Escape", "Ann OnClick_ToggleCheatSheet");
             Shown(table, "Ann", "CheatSheet");
             Assert.False(table.Objects("Ann", "OptionsButton").Single().GetComponent<Button>().interactable);
+            // Nor Escape the menu over the cheat sheet.
+            table.Do("Ann key Escape");
+            Shown(table, "Ann", "CheatSheet", "Background");
+            Hidden(table, "Ann", "OptionsCanvas");
             table.NoErrors();
         }
 

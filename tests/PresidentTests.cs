@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Card_Games;
 using Card_Games.President;
 using UnityEngine;
@@ -266,6 +267,9 @@ namespace Tests
         public void The_console_skips_a_turn_and_starts_anew_with_everyone_in_the_room()
         {
             var table = Round();
+            // Cid joins while the order runs the other way round, as a round with a Scum may leave it.
+            foreach (var machine in new[] {"Ann", "Bob"})
+                typeof(PresidentHandler).GetField("_reversed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(table.Get<PresidentHandler>(machine), true);
             table.Join("Cid");
             table.Wait(2);
             var first = table.Current("Ann");
@@ -319,7 +323,14 @@ namespace Tests
             Assert.True(table.Shown("Bob", "MasterConsole"));
             Assert.All(new[] {"Bob", "Cid"}, p => Assert.Equal(27, table.Hand(p).Count));
 
+            // Ann comes back and sits out the round; Cid's leave starts it over with Bob and her.
+            table.Join("Ann");
+            table.Wait(2);
             table.Leave("Cid");
+            table.Wait(12);
+            Assert.All(new[] {"Ann", "Bob"}, p => Assert.Equal(27, table.Hand(p).Count));
+
+            table.Leave("Ann");
             table.Wait(2);
             Assert.Equal("Launcher", table.Host["Bob"].SceneName);
             table.NoErrors();

@@ -553,7 +553,8 @@ namespace Card_Games.Poker
             foreach (int it in winners)
             {
                 Debug.Log(Players[it].Name);
-                ((PokerPlayer) Players[it]).Tokens += _pot / winners.Count;
+                // What doesn't divide evenly goes to the first winner.
+                ((PokerPlayer) Players[it]).Tokens += _pot / winners.Count + (it == winners[0] ? _pot % winners.Count : 0);
                 ((PokerInfo) PlayerInfos[it]).UpdateTokens(((PokerPlayer) Players[it]).Tokens);
                 ((PokerInfo) PlayerInfos[it]).ToggleWinner(true);
             }

@@ -142,6 +142,7 @@ namespace Card_Games.President
         public void ReturnCard()
         {
             _inMiddle = false;
+            Toggle_Hide(_canvas.IsHandHidden());
             _canvas.UpdateCards(_startIndex, _startIndex);
             transform.SetSiblingIndex(_startIndex);
         }

@@ -374,6 +374,13 @@ namespace Card_Games.President
                     card.transform.localScale = new Vector2((1f + _scale) / 2 , (1f + _scale) / 2);
                 }
             }
+            else if (_scale != 1)
+            {
+                // Back within MaxSize: the full scale and gap return.
+                _scale = 1;
+                foreach (var card in _cards)
+                    card.transform.localScale = Vector3.one;
+            }
             _handObject.sizeDelta = new Vector2(size, HandHeight);
             
             //update cards of hand

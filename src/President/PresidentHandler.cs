@@ -713,12 +713,13 @@ namespace Card_Games.President
       var current = Order[CurrentTurn];
       var i = 1;
       var ordInc = 0;
-      var pos = _maxOrder.FindIndex(x => x == Order[ordInc]);
-      var maxOrder = _maxOrder;
+      // A copy: the ring itself stays in its order for the next Start.
+      var maxOrder = new List<int>(_maxOrder);
       if (_reversed)
       {
         maxOrder.Reverse();
       }
+      var pos = maxOrder.FindIndex(x => x == Order[ordInc]);
       ordInc++;
       // Walks the seat ring from Order's first seat and inserts the newcomer where its seat falls
       // between two seated players.
@@ -863,8 +864,9 @@ namespace Card_Games.President
       {
         yield return new WaitForFixedUpdate();
       }
-      // With two or fewer players left the game cannot go on, so this client leaves too.
-      if (Order.Count <= 2 && PhotonNetwork.InRoom)
+      // With two or fewer players left the game cannot go on, so this client leaves too. A table that joined
+      // this round has no Order yet and waits for the master's restart.
+      if (Order.Count <= 2 && PhotonNetwork.InRoom && !NewPlayer)
       {
         PhotonNetwork.LeaveRoom(true);
         yield break;
