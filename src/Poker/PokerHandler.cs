@@ -360,10 +360,9 @@ namespace Card_Games.Poker
                 case "set":
                     int temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1)
+                    if (temp != -1 && int.TryParse((string) args[2], out int amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens =
-                            int.Parse((string) args[2]);
+                        ((PokerPlayer) Players[temp]).Tokens = amount;
                         
                         ((PokerInfo) PlayerInfos[temp]).UpdateTokens(((PokerPlayer) Players[temp]).Tokens);
                     }
@@ -372,10 +371,9 @@ namespace Card_Games.Poker
                 case "add":
                     temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1)
+                    if (temp != -1 && int.TryParse((string) args[2], out amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens +=
-                            int.Parse((string) args[2]);
+                        ((PokerPlayer) Players[temp]).Tokens += amount;
                         
                         ((PokerInfo) PlayerInfos[temp]).UpdateTokens(((PokerPlayer) Players[temp]).Tokens);
                     }
@@ -384,10 +382,9 @@ namespace Card_Games.Poker
                 case "remove":
                     temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1)
+                    if (temp != -1 && int.TryParse((string) args[2], out amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens -=
-                            int.Parse((string) args[2]);
+                        ((PokerPlayer) Players[temp]).Tokens -= amount;
 
                         if (((PokerPlayer) Players[temp]).Tokens < 0)
                         {

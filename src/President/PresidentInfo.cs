@@ -30,7 +30,7 @@ namespace Card_Games.President
     {
       gameObject.SetActive(true);
       Nickname.text = (string) args[0];
-      _rank.text = ((PRank) args[1]).ToString();
+      _rank.text = RankToString((PRank) args[1]);
       _nbCards.text = "0\nCards";
       // Placement is done only once; later calls only refresh the text, since re-running it would
       // mirror the top-seat children again.
