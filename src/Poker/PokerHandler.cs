@@ -37,25 +37,25 @@ namespace Card_Games.Poker
         {
             HandSize = 2;
             
-            List<CardPlayer> temp = new List<CardPlayer>();
-            int samples;
+            List<CardPlayer> newPlayers = new List<CardPlayer>();
+            int player;
 
             for (int i = 0; i < uidList.Length; i++)
             {
-                temp.Add(new PokerPlayer(nameList[i], uidList[i], (int) BaseTokens));
+                newPlayers.Add(new PokerPlayer(nameList[i], uidList[i], BaseTokens));
             }
 
-            if (temp.Count < 2)
+            if (newPlayers.Count < 2)
             {
                 return;
             }
 
-            while (temp.Count != 0)
+            while (newPlayers.Count != 0)
             {
-                samples = Random.Range(0, temp.Count);
+                player = Random.Range(0, newPlayers.Count);
 
-                Players.Add(temp[samples]);
-                temp.RemoveAt(samples);
+                Players.Add(newPlayers[player]);
+                newPlayers.RemoveAt(player);
             }
 
             // After the seats are drawn: a card going back to the deck draws its sound from Random, and a table
@@ -176,22 +176,22 @@ namespace Card_Games.Poker
             _inputCanvas.LastBid = DealerBet;
             _currentBid = DealerBet;
 
-            int temp = Order.Count - 1;
-            Bid(Order[temp], DealerBet);
+            int blind = Order.Count - 1;
+            Bid(Order[blind], DealerBet);
             
-            if (temp == 0)
+            if (blind == 0)
             {
                 return;
             }
             
-            temp--;
+            blind--;
 
-            while (!Players[Order[temp]].IsPlaying)
+            while (!Players[Order[blind]].IsPlaying)
             {
-                temp--;
+                blind--;
             }
             
-            Bid(Order[temp], 50);
+            Bid(Order[blind], 50);
             
             Debug.Log("This turn :");
             foreach (int it in Order)
@@ -358,40 +358,40 @@ namespace Card_Games.Poker
                     break;
                 
                 case "set":
-                    int temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
+                    int seat = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1 && int.TryParse((string) args[2], out int amount))
+                    if (seat != -1 && int.TryParse((string) args[2], out int amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens = amount;
+                        ((PokerPlayer) Players[seat]).Tokens = amount;
                         
-                        ((PokerInfo) PlayerInfos[temp]).UpdateTokens(((PokerPlayer) Players[temp]).Tokens);
+                        ((PokerInfo) PlayerInfos[seat]).UpdateTokens(((PokerPlayer) Players[seat]).Tokens);
                     }
                     break;
                 
                 case "add":
-                    temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
+                    seat = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1 && int.TryParse((string) args[2], out amount))
+                    if (seat != -1 && int.TryParse((string) args[2], out amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens += amount;
+                        ((PokerPlayer) Players[seat]).Tokens += amount;
                         
-                        ((PokerInfo) PlayerInfos[temp]).UpdateTokens(((PokerPlayer) Players[temp]).Tokens);
+                        ((PokerInfo) PlayerInfos[seat]).UpdateTokens(((PokerPlayer) Players[seat]).Tokens);
                     }
                     break;
                 
                 case "remove":
-                    temp = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
+                    seat = Players.FindIndex(x => x != null && x.Name == (string) args[1]);
 
-                    if (temp != -1 && int.TryParse((string) args[2], out amount))
+                    if (seat != -1 && int.TryParse((string) args[2], out amount))
                     {
-                        ((PokerPlayer) Players[temp]).Tokens -= amount;
+                        ((PokerPlayer) Players[seat]).Tokens -= amount;
 
-                        if (((PokerPlayer) Players[temp]).Tokens < 0)
+                        if (((PokerPlayer) Players[seat]).Tokens < 0)
                         {
-                            ((PokerPlayer) Players[temp]).Tokens = 0;
+                            ((PokerPlayer) Players[seat]).Tokens = 0;
                         }
                         
-                        ((PokerInfo) PlayerInfos[temp]).UpdateTokens(((PokerPlayer) Players[temp]).Tokens);
+                        ((PokerInfo) PlayerInfos[seat]).UpdateTokens(((PokerPlayer) Players[seat]).Tokens);
                     }
                     break;
             }
@@ -609,12 +609,12 @@ namespace Card_Games.Poker
             
             if (PhotonNetwork.IsMasterClient)
             {
-                foreach (CardPlayer temp in Players)
+                foreach (CardPlayer player in Players)
                 {
-                    if (temp != null)
+                    if (player != null)
                     {
-                        _uIds.Add(temp.Uid);
-                        _tokens.Add(((PokerPlayer) temp).TurnTokens);
+                        _uIds.Add(player.Uid);
+                        _tokens.Add(((PokerPlayer) player).TurnTokens);
                     }
                 }
                 
@@ -653,17 +653,17 @@ namespace Card_Games.Poker
                 yield break;
             }
             
-            int temp = Order.FindIndex(x => x == leaving);
+            int orderPos = Order.FindIndex(x => x == leaving);
 
-            if (temp == -1)
+            if (orderPos == -1)
             {
                 yield break;
             }
             
-            if (temp == Order.Count - 1)
+            if (orderPos == Order.Count - 1)
             {
-                ((PokerInfo) PlayerInfos[Order[temp]]).ToggleDealer(false);
-                ((PokerInfo) PlayerInfos[Order[temp - 1]]).ToggleDealer(true);
+                ((PokerInfo) PlayerInfos[Order[orderPos]]).ToggleDealer(false);
+                ((PokerInfo) PlayerInfos[Order[orderPos - 1]]).ToggleDealer(true);
             }
 
             if (Players[leaving].IsPlaying)
@@ -674,19 +674,19 @@ namespace Card_Games.Poker
             Players[leaving].ClearPlayer();
             PlayerInfos[leaving].Remove();
             Players[leaving] = null;
-            Order.RemoveAt(temp);
+            Order.RemoveAt(orderPos);
 
-            if (temp == CurrentTurn)
+            if (orderPos == CurrentTurn)
             {
                 CurrentTurn = CurrentTurn == 0 ? Order.Count - 1 : CurrentTurn - 1;
                 StartCoroutine(NextTurn());
             }
-            else if (temp < CurrentTurn)
+            else if (orderPos < CurrentTurn)
             {
                 CurrentTurn--;
             }
 
-            if (temp < _firstPlayer)
+            if (orderPos < _firstPlayer)
             {
                 _firstPlayer--;
             }
