@@ -247,7 +247,7 @@ namespace Card_Games.President
         // The first pass of a two-deck game only triggers a second deal, and true asks for that
         // deal to run.
         _dealingSecond = false;
-        if (PhotonNetwork.IsMasterClient && PhotonNetwork.IsMasterClient)
+        if (PhotonNetwork.IsMasterClient)
         {
           PhotonView.RPC("NewCards", RpcTarget.AllViaServer, (int) DateTime.Now.Ticks);
         }
@@ -381,7 +381,7 @@ namespace Card_Games.President
     {
       var firstInd = Players.FindIndex(x => (int) ((PresidentPlayer) x).Rank == rank);
       // Ranks pair around 6, so each rank swaps with its mirror, e.g. rank 0 with rank 6.
-      var otherInd = Players.FindIndex(x => (int) ((PresidentPlayer) x).Rank == 6 - rank);
+      var otherInd = Players.FindIndex(x => (int) ((PresidentPlayer) x).Rank == (int) PRank.Scum - rank);
       var receiving = Players[otherInd].Uid == PhotonNetwork.LocalPlayer.UserId;
 
       foreach (var i in cards)
@@ -562,9 +562,9 @@ namespace Card_Games.President
       {
         pos = CurrentTurn;
       }
-      // Finishing on the lowest value (Three ascending, Four when reversed) sends the player to
+      // Finishing on the lowest value (Two ascending, Three when reversed) sends the player to
       // Scum and pushes the earlier low finishers one rank up.
-      if (val == (EValue) (_ascending ? 0 : 1))
+      if (val == (_ascending ? EValue.Two : EValue.Three))
       {
         var oldScum = Players.FindIndex(x => ((PresidentPlayer) x).NextRank == PRank.Scum);
         ((PresidentPlayer) Players[Order[pos]]).NextRank = PRank.Scum;
@@ -572,19 +572,19 @@ namespace Card_Games.President
         {
           return;
         }
-        var oldHScum = Players.FindIndex(x => ((PresidentPlayer) x).NextRank == PRank.HighScum);
+        var oldHighScum = Players.FindIndex(x => ((PresidentPlayer) x).NextRank == PRank.HighScum);
         ((PresidentPlayer) Players[oldScum]).NextRank = GetRank(Players.Count - 2);
-        if (oldHScum == -1)
+        if (oldHighScum == -1)
         {
           return;
         }
-        var oldHHScum = Players.FindIndex(x => ((PresidentPlayer) x).NextRank == PRank.HigherScum);
-        ((PresidentPlayer) Players[oldHScum]).NextRank = GetRank(Players.Count - 3);
-        if (oldHHScum == -1)
+        var oldHigherScum = Players.FindIndex(x => ((PresidentPlayer) x).NextRank == PRank.HigherScum);
+        ((PresidentPlayer) Players[oldHighScum]).NextRank = GetRank(Players.Count - 3);
+        if (oldHigherScum == -1)
         {
           return;
         }
-        ((PresidentPlayer) Players[oldHHScum]).NextRank = GetRank(Players.Count - 4);
+        ((PresidentPlayer) Players[oldHigherScum]).NextRank = GetRank(Players.Count - 4);
       }
       else
       {
@@ -748,12 +748,12 @@ namespace Card_Games.President
         // Releases the master's WaitForNewPlayer, which then sends the seat list.
         _newPlayerBlock = true;
       }
-      if (Players.FindIndex(x => (int) ((PresidentPlayer) x).Rank == 0 || ((PresidentPlayer) x).NextRank == PRank.President) == -1)
+      if (Players.FindIndex(x => ((PresidentPlayer) x).Rank == PRank.President || ((PresidentPlayer) x).NextRank == PRank.President) == -1)
       {
         yield break;
       }
       // Once ranks are in play, the joiner is given the lowest next rank.
-      AssignNextRank((EValue) (_ascending ? 0 : 1), ordInc);
+      AssignNextRank(_ascending ? EValue.Two : EValue.Three, ordInc);
     }
 
     protected override void JoinedRoom()
@@ -778,14 +778,14 @@ namespace Card_Games.President
       }
       _newPlayerBlock = false;
 
-      var array = new string[Players.Count];
-      var array2 = new string[Players.Count];
+      var names = new string[Players.Count];
+      var uids = new string[Players.Count];
       for (var i = 0; i < Players.Count; i++)
       {
-        array[i] = Players[i].Name;
-        array2[i] = Players[i].Uid;
+        names[i] = Players[i].Name;
+        uids[i] = Players[i].Uid;
       }
-      PhotonView.RPC("SendPlayers", RpcTarget.Others, array, array2, _doublePack, _moreRanks, _reversed);
+      PhotonView.RPC("SendPlayers", RpcTarget.Others, names, uids, _doublePack, _moreRanks, _reversed);
     }
     [PunRPC]
     public void SendPlayers(string[] names, string[] uid, bool doublePack, bool moreRanks, bool reversed)
@@ -856,9 +856,9 @@ namespace Card_Games.President
     #region PlayerLeft
     protected override void PlayerLeftRoom(Player otherPlayer)
     {
-      StartCoroutine(WaitForInit2(otherPlayer));
+      StartCoroutine(WaitForInitToRemove(otherPlayer));
     }
-    private IEnumerator WaitForInit2(Player otherPlayer)
+    private IEnumerator WaitForInitToRemove(Player otherPlayer)
     {
       while (NewPlayerWait)
       {
