@@ -19,7 +19,7 @@ namespace Card_Games.President
 
         public bool Untouchable;
 
-        private float _failSafe;
+        private float _enlargedScale;
         
         private int     _startIndex;
         private Vector2 _idlePos;
@@ -67,14 +67,14 @@ namespace Card_Games.President
             // The scale reached is recorded so that exit only undoes an enlargement that is still
             // in place.
             transform.localScale *= 1.25f;
-            _failSafe = transform.localScale.x;
+            _enlargedScale = transform.localScale.x;
         }
 
         public void OnPointerExit(PointerEventData eventData)
         {
             // Multiplying by 0.8 reverses the 1.25 exactly. If the scale changed since entering,
             // it is left alone so shrinking does not compound.
-            if (Mathf.Abs(transform.localScale.x - _failSafe) < 0.001f)
+            if (Mathf.Abs(transform.localScale.x - _enlargedScale) < 0.001f)
                 transform.localScale *= 0.8f;
         }
 
